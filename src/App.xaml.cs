@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PetWaterPowerDock
+{
+    public partial class App : Application
+    {
+    }
+}
