@@ -1,4 +1,4 @@
-namespace PetWaterPowerDock.viewmodel
+namespace G1Protocol
 {
     /// <summary>
     /// Builds and parses the dock's command frames: two marker bytes 0x75 0x68, a command byte, a

@@ -1,7 +1,7 @@
 using System.IO.Ports;
 using System.Threading;
 using System.Windows;
-using G1Protocol;
+using static G1Protocol.G1Protocol;
 using PetWaterPowerDock.common;
 using PetWaterPowerDock.model;
 using PetWaterPowerDock.view;

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Security.Policy;
-using G1Protocol;
+using static G1Protocol.G1Protocol;
 
 namespace PetWaterPowerDock.viewmodel
 {
