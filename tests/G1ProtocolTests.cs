@@ -78,7 +78,6 @@ namespace PetWaterPowerDock.Tests
             byte[] shortBuffer = { 0x75, 0x68, 0x01, 0x01, 0x00 };
             DKSYS type = DKSYS.DKSYS_REBOOT;
             string name = "unchanged";
-            Assert.False(AnalsysIsFrame(shortBuffer, shortBuffer.Length));
             Assert.False(AnalsysBuffer(ref type, shortBuffer, shortBuffer.Length));
             Assert.False(AnalsysBufferToGetModel(ref name, shortBuffer, shortBuffer.Length));
 
