@@ -70,7 +70,7 @@ namespace PetWaterPowerDock.Tests
         }
 
         /// <summary>
-        /// 错误：比包头短，长度不符，定时数据不是两个字节。
+        /// 错误：比包头短，长度不符，定时数据不是两个字节，别的项目的回应。
         /// </summary>
         [Fact]
         public void MalformedRepliesAreRejected()
@@ -89,6 +89,24 @@ namespace PetWaterPowerDock.Tests
             int on = -1, off = -1;
             Assert.False(AnalsysBufferToGetDuration(ref on, ref off, oneByteTimer, oneByteTimer.Length));
             Assert.Equal((-1, -1), (on, off));
+
+            // 别的项目的读取回应，不能当作本项目的值
+            byte[] hwReply = { 0x75, 0x68, 0x01, 0x02, 0x02, 0x00, (byte)'V', (byte)'1' };
+            byte[] modelReply = { 0x75, 0x68, 0x01, 0x01, 0x02, 0x00, (byte)'G', (byte)'1' };
+            byte[] roleReply = { 0x75, 0x68, 0x01, 0x06, 0x01, 0x00, 1 };
+            byte[] inloadReply = { 0x75, 0x68, 0x01, 0x07, 0x01, 0x00, 1 };
+            byte[] emptyTimerReply = { 0x75, 0x68, 0x01, 0x05, 0x00, 0x00 };
+            int value = -1;
+            Assert.False(AnalsysBufferToGetModel(ref name, hwReply, hwReply.Length));
+            Assert.False(AnalsysBufferToGetHwVer(ref name, modelReply, modelReply.Length));
+            Assert.False(AnalsysBufferToGetSwVer(ref name, hwReply, hwReply.Length));
+            Assert.False(AnalsysBufferToGetVpVer(ref name, hwReply, hwReply.Length));
+            Assert.Equal("unchanged", name);
+            Assert.False(AnalsysBufferToGetDuration(ref on, ref off, hwReply, hwReply.Length));
+            Assert.False(AnalsysBufferToGetPowerRole(ref value, inloadReply, inloadReply.Length));
+            Assert.False(AnalsysBufferToGetInloadValue(ref value, roleReply, roleReply.Length));
+            Assert.Equal(-1, value);
+            Assert.False(AnalsysBufferToGetRebootAck(emptyTimerReply, emptyTimerReply.Length));
         }
     }
 }

@@ -228,17 +228,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0))
             {
                 return false;
             }
 
             // 长度不符合
-            if ((buffer[4] + (buffer[5] << 5)) != (size - DEF_PROTOCOL_HEAD_LEN))
+            if ((buffer[4] + (buffer[5] << 8)) != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
             }
@@ -257,17 +257,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x01))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x01))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -294,17 +294,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x02))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x02))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -329,17 +329,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x03))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x03))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -363,17 +363,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x04))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x04))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -397,17 +397,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x05))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x05))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -435,17 +435,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x06))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x06))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
@@ -472,17 +472,17 @@ namespace G1Protocol
                 return false;
             }
 
-            if ((buffer[0] != 0x75) && (buffer[1] != 0x68))
+            if ((buffer[0] != 0x75) || (buffer[1] != 0x68))
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) && (buffer[3] != 0x07))
+            else if ((buffer[2] != 0x01) || (buffer[3] != 0x07))
             {
                 return false;
             }
 
             // 长度不符合
-            int length = (buffer[4] + (buffer[5] << 5));
+            int length = (buffer[4] + (buffer[5] << 8));
             if (length != (size - DEF_PROTOCOL_HEAD_LEN))
             {
                 return false;
