@@ -453,7 +453,7 @@ namespace PetWaterPowerDock.viewmodel
                 {
                     // Turning the timer off is sent as an off time of 0, keeping the current on
                     // time.
-                    if(this.SelectOffDuration != 0)
+                    if(this._Product.OffDuration != 0)
                     {
                         this.SelectOffDuration = 0;
                         usbUartWorker.RequstSetDuration(this.SelectOnDuration, this.SelectOffDuration);
