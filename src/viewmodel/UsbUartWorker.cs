@@ -4,6 +4,7 @@ using System;
 using System.Windows;
 using System.Threading;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using System.Security.Policy;
 using static G1Protocol.G1Protocol;
@@ -24,14 +25,14 @@ namespace PetWaterPowerDock.viewmodel
         /// Requests already written and waiting for a reply. The head of this queue is matched with
         /// the next DataReceived event.
         /// </summary>
-        private Queue<UartRequest> requestProcessQueue = new Queue<UartRequest>();
-        private Queue<UartRequest> responeProcessQueue = new Queue<UartRequest>();
+        private ConcurrentQueue<UartRequest> requestProcessQueue = new ConcurrentQueue<UartRequest>();
+        private ConcurrentQueue<UartRequest> responeProcessQueue = new ConcurrentQueue<UartRequest>();
         /// <summary>
         /// The read-all and save sequences are sent one at a time. Each command leaves its queue
         /// only after the previous reply has been handled on the worker thread.
         /// </summary>
-        private Queue<UartRequest> requestGetParamQueue = new Queue<UartRequest>();
-        private Queue<UartRequest> requestSetParamQueue = new Queue<UartRequest>();
+        private ConcurrentQueue<UartRequest> requestGetParamQueue = new ConcurrentQueue<UartRequest>();
+        private ConcurrentQueue<UartRequest> requestSetParamQueue = new ConcurrentQueue<UartRequest>();
 
         /// <summary>
         /// These flags tell the worker loop which sequence, if any, should send its next command
@@ -53,8 +54,8 @@ namespace PetWaterPowerDock.viewmodel
             public int rs = 0;
             public int ws = 0;
             /// <summary>
-            /// Both buffers are fixed at 32 bytes. Every protocol command copied into wBuffer, and
-            /// every reply read into rBuffer, must fit, or the copy loop or Read throws.
+            /// Both buffers are fixed at 32 bytes. Every protocol command copied into wBuffer must
+            /// fit, or the copy loop throws; a reply is read into rBuffer up to its 32 bytes.
             /// </summary>
             public byte[] rBuffer = new byte[32];
             public byte[] wBuffer = new byte[32];
@@ -184,10 +185,10 @@ namespace PetWaterPowerDock.viewmodel
                 }
 
                 // This removes the model command. The remaining six stay queued for the worker.
-                var dqrequest = this.requestGetParamQueue.Dequeue();
+                this.requestGetParamQueue.TryDequeue(out var dqrequest);
 
-                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                 requestProcessQueue.Enqueue(dqrequest);
+                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
             }
             catch(Exception)
             {
@@ -221,9 +222,9 @@ namespace PetWaterPowerDock.viewmodel
                     usbSeral.Open();
                 }
 
-                usbSeral.Write(value.wBuffer, 0, value.ws);
-
                 requestProcessQueue.Enqueue(value);
+
+                usbSeral.Write(value.wBuffer, 0, value.ws);
             }
             catch (Exception)
             {
@@ -283,14 +284,12 @@ namespace PetWaterPowerDock.viewmodel
         /// </summary>
         public bool RequstSetCommit()
         {
-            if(this.requestSetParamQueue.Count == 0)
+            if(!this.requestSetParamQueue.TryDequeue(out var dqrequest))
             {
                 return false;
             }
 
             this.isSetAllParam = true;
-
-            var dqrequest = this.requestSetParamQueue.Dequeue();
 
             try
             {
@@ -299,8 +298,8 @@ namespace PetWaterPowerDock.viewmodel
                     usbSeral.Open();
                 }
 
-                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                 requestProcessQueue.Enqueue(dqrequest);
+                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
             }
             catch (Exception)
             {
@@ -314,16 +313,15 @@ namespace PetWaterPowerDock.viewmodel
         {
             // Data that arrives with no request waiting is left in the port buffer. The next event
             // then reads it together with any new bytes.
-            if (requestProcessQueue.Count != 0)
+            if (requestProcessQueue.TryDequeue(out UartRequest request))
             {
-                UartRequest request = requestProcessQueue.Dequeue();
                 if (request.writeComplete)
                 {
-                    // Reads everything buffered now as one reply. A reply split across two events
-                    // is read as two separate replies, the second going to the next waiting
-                    // request.
-                    request.rs = usbSeral.BytesToRead;
-                    usbSeral.Read(request.rBuffer, 0, request.rs);
+                    // Reads what is buffered now, up to 32 bytes, as one reply. A reply split across
+                    // two events is read as two separate replies, the second going to the next
+                    // waiting request.
+                    request.rs = Math.Min(usbSeral.BytesToRead, request.rBuffer.Length);
+                    request.rs = usbSeral.Read(request.rBuffer, 0, request.rs);
 
                     request.readComplete = true;
 
@@ -348,9 +346,8 @@ namespace PetWaterPowerDock.viewmodel
 
             while (true)
             {
-                if (responeProcessQueue.Count != 0)
+                if (responeProcessQueue.TryDequeue(out var requestEntry))
                 {
-                    var requestEntry = responeProcessQueue.Dequeue();
                     // This is only an initial value for the ref parameter. The type is used only
                     // when AnalsysBuffer succeeds.
                     DKSYS type = DKSYS.DKSYS_REBOOT;
@@ -491,9 +488,8 @@ namespace PetWaterPowerDock.viewmodel
                     // here to refresh sunsequent queue;
                     if (this.isGetAllParam)
                     {
-                        if(this.requestGetParamQueue.Count != 0)
+                        if(this.requestGetParamQueue.TryDequeue(out var dqrequest))
                         {
-                            var dqrequest = this.requestGetParamQueue.Dequeue();
                             try
                             {
                                 if (usbSeral.IsOpen == false)
@@ -501,8 +497,8 @@ namespace PetWaterPowerDock.viewmodel
                                     usbSeral.Open();
                                 }
 
-                                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                                 requestProcessQueue.Enqueue(dqrequest);
+                                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                             }
                             catch (Exception)
                             {
@@ -528,9 +524,8 @@ namespace PetWaterPowerDock.viewmodel
 
                     if (this.isSetAllParam)
                     {
-                        if(this.requestSetParamQueue.Count != 0)
+                        if(this.requestSetParamQueue.TryDequeue(out var dqrequest))
                         {
-                            var dqrequest = this.requestSetParamQueue.Dequeue();
                             try
                             {
                                 if (usbSeral.IsOpen == false)
@@ -538,8 +533,8 @@ namespace PetWaterPowerDock.viewmodel
                                     usbSeral.Open();
                                 }
 
-                                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                                 requestProcessQueue.Enqueue(dqrequest);
+                                usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                             }
                             catch (Exception)
                             {
@@ -568,19 +563,27 @@ namespace PetWaterPowerDock.viewmodel
                     if (requestProcessQueue.Count != 0)
                     {
                         // After more than 20 ticks (about 21 seconds) without a reply, every
-                        // waiting request is dropped.
+                        // waiting request and both sequences are dropped, and the panel unlocked.
                         if (timeoutforrssend > 20)
                         {
                             requestProcessQueue.Clear();
+                            requestGetParamQueue.Clear();
+                            requestSetParamQueue.Clear();
+                            this.isGetAllParam = false;
+                            this.isSetAllParam = false;
                             timeoutforrssend = 0;
+                            Application.Current.Dispatcher.InvokeAsync(() =>
+                            {
+                                MainVM.IsEnableLodingBarControl = false;
+                                MainVM.IsEnablePanelControl = true;
+                            });
                         }
                         else
                         {
                             // At tick 10 the oldest waiting request is rewritten once and moved to
                             // the back of the queue.
-                            if (timeoutforrssend == 10)
+                            if (timeoutforrssend == 10 && requestProcessQueue.TryDequeue(out var dqrequest))
                             {
-                                var dqrequest = requestProcessQueue.Dequeue();
                                 try
                                 {
                                     if (usbSeral.IsOpen == false)
@@ -588,8 +591,8 @@ namespace PetWaterPowerDock.viewmodel
                                         usbSeral.Open();
                                     }
 
-                                    usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                                     requestProcessQueue.Enqueue(dqrequest);
+                                    usbSeral.Write(dqrequest.wBuffer, 0, dqrequest.ws);
                                 }
                                 catch (Exception)
                                 {
