@@ -141,8 +141,7 @@ namespace G1Protocol
         {
             // The length byte is 2 for the two payload bytes at offsets 6 and 7, in the order on,
             // off.
-            byte[] buffer = new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_TIMER_PARAM, 0x02, 0, on, off };
-            return buffer;
+            return new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_TIMER_PARAM, 0x02, 0, on, off };
         }
 
         /// <summary>
@@ -151,8 +150,7 @@ namespace G1Protocol
         public static byte[] ProtoBufferSetPowerRole(byte role)
         {
             // Length byte 1 for the single role byte; the value is meant to be a TC_MODE value.
-            byte[] buffer = new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_TYPEC_MODE, 0x01, 0, role };
-            return buffer;
+            return new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_TYPEC_MODE, 0x01, 0, role };
         }
 
         /// <summary>
@@ -162,8 +160,7 @@ namespace G1Protocol
         {
             // Length byte 1 for the single mode byte; the value is meant to be an INLOAD_MODE
             // value.
-            byte[] buffer = new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_INLOAD_MODE, 0x01, 0, inload };
-            return buffer;
+            return new byte[] { 0x75, 0x68, 0x81, (byte)DKSYS.DKSYS_INLOAD_MODE, 0x01, 0, inload };
         }
 
 
@@ -232,7 +229,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_REBOOT))
             {
                 return false;
             }
@@ -261,7 +258,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x01))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_MODEL))
             {
                 return false;
             }
@@ -298,7 +295,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x02))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_HW))
             {
                 return false;
             }
@@ -333,7 +330,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x03))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_SW))
             {
                 return false;
             }
@@ -367,7 +364,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x04))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_VP))
             {
                 return false;
             }
@@ -401,7 +398,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x05))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_TIMER_PARAM))
             {
                 return false;
             }
@@ -420,8 +417,8 @@ namespace G1Protocol
                 return false;
             }
             // Each value is one unsigned byte, so both results lie in the range 0 to 255.
-            on = (int)buffer[6];
-            off = (int)buffer[7];
+            on = buffer[DEF_PROTOCOL_HEAD_LEN];
+            off = buffer[DEF_PROTOCOL_HEAD_LEN + 1];
             return true;
         }
 
@@ -439,7 +436,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x06))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_TYPEC_MODE))
             {
                 return false;
             }
@@ -458,7 +455,7 @@ namespace G1Protocol
                 return false;
             }
 
-            role = (int)buffer[6];
+            role = buffer[DEF_PROTOCOL_HEAD_LEN];
             return true;
         }
 
@@ -476,7 +473,7 @@ namespace G1Protocol
             {
                 return false;
             }
-            else if ((buffer[2] != 0x01) || (buffer[3] != 0x07))
+            else if ((buffer[2] != 0x01) || (buffer[3] != (byte)DKSYS.DKSYS_INLOAD_MODE))
             {
                 return false;
             }
@@ -495,7 +492,7 @@ namespace G1Protocol
                 return false;
             }
 
-            value = (int)buffer[6];
+            value = buffer[DEF_PROTOCOL_HEAD_LEN];
             return true;
         }
 
