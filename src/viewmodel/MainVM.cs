@@ -266,7 +266,7 @@ namespace PetWaterPowerDock.viewmodel
         {
             this.Model = this._Product.Model;
             //Check the inload mode
-            if (this._Product.InLoad == 0)
+            if (this._Product.InLoad == (int)INLOAD_MODE.INLOAD_MODE_OFF)
             {
                 InloadString = "不使用内置负载";
                 IsRBInloadNone = true;
@@ -274,7 +274,7 @@ namespace PetWaterPowerDock.viewmodel
                 IsRBInloadDRP = false;
                 IsRBInloadALL = false;
             }
-            else if (this._Product.InLoad == 1)
+            else if (this._Product.InLoad == (int)INLOAD_MODE.INLOAD_MODE_SNK_EN)
             {
                 InloadString = "使用内置负载";
                 IsRBInloadNone = false;
@@ -282,7 +282,7 @@ namespace PetWaterPowerDock.viewmodel
                 IsRBInloadDRP = false;
                 IsRBInloadALL = false;
             }
-            else if (this._Product.InLoad == 2)
+            else if (this._Product.InLoad == (int)INLOAD_MODE.INLOAD_MODE_DRP_EN)
             {
                 InloadString = "使用内置负载";
                 IsRBInloadNone = false;
@@ -300,13 +300,13 @@ namespace PetWaterPowerDock.viewmodel
             }
 
             //Process the power role
-            if (this._Product.PowerRole == 3)
+            if (this._Product.PowerRole == (int)TC_MODE.TC_MODE_DRP)
             {
                 TypecString = "输入输出";
                 IsTypecDual = true;
                 IsTypecOnlySink = false;
             }
-            else if (this._Product.PowerRole == 1)
+            else if (this._Product.PowerRole == (int)TC_MODE.TC_MODE_SNK)
             {
                 TypecString = "仅输入";
                 IsTypecDual = false;
@@ -393,37 +393,37 @@ namespace PetWaterPowerDock.viewmodel
                 // last read from the dock.
                 if (this.IsRBInloadNone)
                 {
-                    if(this._Product.InLoad != 0)
+                    if(this._Product.InLoad != (int)INLOAD_MODE.INLOAD_MODE_OFF)
                     {
                         usbUartWorker.RequstSetInload(INLOAD_MODE.INLOAD_MODE_OFF);
                     }
                 }
                 else if (this.IsRBInloadSNK)
                 {
-                    if (this._Product.InLoad != 1)
+                    if (this._Product.InLoad != (int)INLOAD_MODE.INLOAD_MODE_SNK_EN)
                     {
                         usbUartWorker.RequstSetInload(INLOAD_MODE.INLOAD_MODE_SNK_EN);
                     }
                 }
                 else if(this.IsRBInloadDRP)
                 {
-                    if (this._Product.InLoad != 2)
+                    if (this._Product.InLoad != (int)INLOAD_MODE.INLOAD_MODE_DRP_EN)
                     {
                         usbUartWorker.RequstSetInload(INLOAD_MODE.INLOAD_MODE_DRP_EN);
                     }
                 }
                 else if(this.IsRBInloadALL)
                 {
-                    if(this._Product.InLoad != 3)
+                    if(this._Product.InLoad != (int)INLOAD_MODE.INLOAD_MODE_ALL_EN)
                     {
                         usbUartWorker.RequstSetInload(INLOAD_MODE.INLOAD_MODE_ALL_EN);
                     }
                 }
 
-                // When the dock reports 1, only a switch to dual is sent. For any other reported
+                // When the dock reports sink, only a switch to dual is sent. For any other reported
                 // role, selecting sink sends a sink command even if the dock may already be in
                 // sink mode.
-                if(this._Product.PowerRole == 1)
+                if(this._Product.PowerRole == (int)TC_MODE.TC_MODE_SNK)
                 {
                     if(this.IsTypecDual)
                     {
