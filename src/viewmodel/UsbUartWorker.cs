@@ -108,70 +108,70 @@ namespace PetWaterPowerDock.viewmodel
             byte[] commaddtogetpowerrole = G1Protocol.G1Protocol.ProtoBufferGetPowerRole;
             byte[] commaddtogetinload = G1Protocol.G1Protocol.ProtoBufferGetInload;
 
-            UartRequest options = new UartRequest();
+            UartRequest request = new UartRequest();
             // writeComplete marks the request as one whose reply should be read. DataReceived
             // ignores the reply for a request without it.
-            options.writeComplete = true;
-            options.ws = commaddtogetmodel.Length;
-            for (int i = 0; i < options.ws; i++)
+            request.writeComplete = true;
+            request.ws = commaddtogetmodel.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetmodel[i];
+                request.wBuffer[i] = commaddtogetmodel[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogethwver.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogethwver.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogethwver[i];
+                request.wBuffer[i] = commaddtogethwver[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogetswver.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogetswver.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetswver[i];
+                request.wBuffer[i] = commaddtogetswver[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogetvpver.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogetvpver.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetvpver[i];
+                request.wBuffer[i] = commaddtogetvpver[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogetduration.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogetduration.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetduration[i];
+                request.wBuffer[i] = commaddtogetduration[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogetpowerrole.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogetpowerrole.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetpowerrole[i];
+                request.wBuffer[i] = commaddtogetpowerrole[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
-            options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = commaddtogetinload.Length;
-            for (int i = 0; i < options.ws; i++)
+            request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = commaddtogetinload.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = commaddtogetinload[i];
+                request.wBuffer[i] = commaddtogetinload[i];
             }
-            this.requestGetParamQueue.Enqueue(options);
+            this.requestGetParamQueue.Enqueue(request);
 
             // Set before the first write so the worker, on the first reply, knows to continue the
             // read sequence.
@@ -206,13 +206,13 @@ namespace PetWaterPowerDock.viewmodel
         /// </summary>
         public void RequstReboot()
         {
-            UartRequest value = new UartRequest();
+            UartRequest request = new UartRequest();
             byte[] command = G1Protocol.G1Protocol.ProtoBufferReboot;
-            value.writeComplete = true;
-            value.ws = command.Length;
-            for (int i = 0; i < value.ws; i++)
+            request.writeComplete = true;
+            request.ws = command.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                value.wBuffer[i] = command[i];
+                request.wBuffer[i] = command[i];
             }
 
             try
@@ -222,9 +222,9 @@ namespace PetWaterPowerDock.viewmodel
                     usbSeral.Open();
                 }
 
-                requestProcessQueue.Enqueue(value);
+                requestProcessQueue.Enqueue(request);
 
-                usbSeral.Write(value.wBuffer, 0, value.ws);
+                usbSeral.Write(request.wBuffer, 0, request.ws);
             }
             catch (Exception)
             {
@@ -239,43 +239,43 @@ namespace PetWaterPowerDock.viewmodel
         public void RequstSetInload(INLOAD_MODE value)
         {
             byte[] command = G1Protocol.G1Protocol.ProtoBufferSetInload((byte)value);
-            UartRequest options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = command.Length;
-            for (int i = 0; i < options.ws; i++)
+            UartRequest request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = command.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = command[i];
+                request.wBuffer[i] = command[i];
             }
 
-            this.requestSetParamQueue.Enqueue(options);
+            this.requestSetParamQueue.Enqueue(request);
 
         }
         public void RequstSetPowerRole(TC_MODE role)
         {
             byte[] command = G1Protocol.G1Protocol.ProtoBufferSetPowerRole((byte)role);
-            UartRequest options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = command.Length;
-            for (int i = 0; i < options.ws; i++)
+            UartRequest request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = command.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = command[i];
+                request.wBuffer[i] = command[i];
             }
 
-            this.requestSetParamQueue.Enqueue(options);
+            this.requestSetParamQueue.Enqueue(request);
         }
         public void RequstSetDuration(int on,int off)
         {
             // The byte casts keep only the low 8 bits. For example, 300 is sent as 44.
             byte[] command = G1Protocol.G1Protocol.ProtoBufferSetDuration((byte)on, (byte)off);
-            UartRequest options = new UartRequest();
-            options.writeComplete = true;
-            options.ws = command.Length;
-            for (int i = 0; i < options.ws; i++)
+            UartRequest request = new UartRequest();
+            request.writeComplete = true;
+            request.ws = command.Length;
+            for (int i = 0; i < request.ws; i++)
             {
-                options.wBuffer[i] = command[i];
+                request.wBuffer[i] = command[i];
             }
 
-            this.requestSetParamQueue.Enqueue(options);
+            this.requestSetParamQueue.Enqueue(request);
         }
         /// <summary>
         /// Returns false when nothing was queued, so the caller can restore the UI without waiting
